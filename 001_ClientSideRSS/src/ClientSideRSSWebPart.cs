@@ -247,8 +247,8 @@ namespace ClientSideRSS
 
 			catch (Exception ex)
 			{
-				string t = string.Format("{0} {1} {2}", ex.Message, ex.InnerException, ex.StackTrace);
-				PortalLog.LogString("[ClientSideRSS.ClientSideRSSWebPart.GetFileStreamText] Exception Occurred: {0}", t);
+				string exceptionText = string.Format("{0} {1} {2}", ex.Message, ex.InnerException, ex.StackTrace);
+				PortalLog.LogString("[ClientSideRSS.ClientSideRSSWebPart.GetFileStreamText] Exception Occurred: {0}", exceptionText);
 			}
 
 			return fileText;
